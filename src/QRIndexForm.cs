@@ -90,8 +90,8 @@ namespace QuickRenamer
         private const String token_ChangeExt = @"(?<!\\){(cext){1}(\[[0-9a-z]+])}";
 
         /// <summary>
-        /// Matches a trailing dot followed by digits or lowercase letters. The regex is built
-        /// without IgnoreCase, so "A.txt" loses ".txt" but an uppercase extension is not stripped.
+        /// Matches a trailing dot followed by digits or letters. The regex is built with
+        /// IgnoreCase, so an uppercase extension is stripped as well.
         /// </summary>
         private const String pattern_Extension = @"\.[0-9a-z]+$";
 
@@ -391,7 +391,7 @@ namespace QuickRenamer
                 String toRename = f.Name;
 
                 // Strip the extension
-                toRename = new Regex(pattern_Extension, RegexOptions.Multiline)
+                toRename = new Regex(pattern_Extension, RegexOptions.IgnoreCase | RegexOptions.Multiline)
                     .Replace(toRename, "");
 
                 StringBuilder newNameBrew = new StringBuilder();
@@ -641,9 +641,9 @@ namespace QuickRenamer
             }
             else
             {
-                // The list is rebuilt only for a folder that passed the checks above, so a
-                // rejected folder keeps the old list.
-                filesToRename.Clear();
+                // The list is replaced only once the folder is accepted below, so a rejected
+                // folder keeps the old list.
+                List<FileInfo> accepted = new List<FileInfo>();
                 //  Store all the files to be renamed
                 String[] dirs =
                     Directory.GetFiles(folderToCheck);
@@ -661,11 +661,12 @@ namespace QuickRenamer
                     }
 
                     fileNames.Append(fileInfo.Name).Append(", ");
-                    filesToRename.Add(fileInfo);
+                    accepted.Add(fileInfo);
                 }
 
                 if (fileNames.Length > 0)
                 {
+                    filesToRename = accepted;
                     // Drops the trailing ", " left after the last name.
                     fileNames.Remove(fileNames.Length - 2, 2);
                     int fileNum = filesToRename.Count;

@@ -7,7 +7,7 @@ namespace QuickRenamer
     static class Utilities
     {
         // Check this regex friend before adding to a file format pattern String!!!
-        public const string PATTERN_EXECUTABLE_FILE_WIN = @".?(exe|sys|com)$";
+        public const string PATTERN_EXECUTABLE_FILE_WIN = @"\.(exe|sys|com)$";
 
         /// <summary>
         /// Check if a FileInfo object is an executable file
@@ -16,10 +16,9 @@ namespace QuickRenamer
         /// <returns>Whether FileInfo isExecutableFile</returns>
         public static bool ExecutableFile(this FileInfo fileInfo)
         {
-            RegexOptions options = RegexOptions.Multiline;
-            // The pattern is case-sensitive and is tested against the full path, so only a
-            // lower-case ending of exe, sys or com counts. Because ".?" is optional, no dot is
-            // required before the ending.
+            RegexOptions options = RegexOptions.IgnoreCase | RegexOptions.Multiline;
+            // The pattern is tested against the full path: an extension of exe, sys or com, in
+            // any case, counts.
             if (Regex.Match(fileInfo.FullName, PATTERN_EXECUTABLE_FILE_WIN, options).Success)
                 return true;
             return false;

@@ -51,7 +51,8 @@ namespace QuickRenamer.Tests
             {
                 foreach (string rejected in new[] {
                     Path.Combine(s.Folder, "missing"),
-                    FormSession.Fill(Path.Combine(s.Folder, "empty")) })
+                    FormSession.Fill(Path.Combine(s.Folder, "empty")),
+                    FormSession.Fill(Path.Combine(s.Folder, "programs"), "setup.exe") })
                 {
                     Assert.Equal(new[] { "INVALID FOLDER!" }, s.Choose("validateInputFolder", rejected));
                     Assert.Equal(s.Folder, s.Find<RichTextBox>("TextBoxInputFolderDisplay").Text);
@@ -61,6 +62,18 @@ namespace QuickRenamer.Tests
                 string[] names = FormSession.Names(s.Folder);
                 Assert.Matches(@"^one_[12]\.txt$", names[0]);
                 Assert.Matches(@"^two_[12]\.txt$", names[1]);
+            }
+        }
+
+        [Fact]
+        public void ExecutablesAreSkippedByTheirExtensionInAnyCase()
+        {
+            using (var s = FormSession.With("setup.exe", "SETUP2.EXE", "alpha.txt", "sitcom", "notes.telecom"))
+            {
+                string tip = s.Tip("InformationLabel");
+                Assert.DoesNotContain("SETUP2.EXE", tip);
+                Assert.Contains("sitcom", tip);
+                Assert.Contains("notes.telecom", tip);
             }
         }
 
@@ -130,6 +143,17 @@ namespace QuickRenamer.Tests
                 Assert.Equal(new[] { "INVALID FOLDER!" }, s.Captions);
                 s.Type("{a}");
                 Assert.Equal(new[] { "NO FILES TO RENAME!" }, s.Start());
+            }
+        }
+
+        [Fact]
+        public void UpperCaseExtensionIsKeptOnce()
+        {
+            using (var s = FormSession.With("beta.JPG"))
+            {
+                s.Type("{on.upper}_{a}");
+                s.Start();
+                Assert.Equal(new[] { "BETA_1.JPG" }, FormSession.Names(s.Folder));
             }
         }
 
