@@ -21,22 +21,22 @@ namespace QuickRenamer.Tests
         public readonly string Folder;
         public readonly QRIndexForm Form;
 
+        /// <summary>Captions of the message boxes that the start showed.</summary>
+        public readonly List<string> Captions;
+
         /// <summary>Starts the form in a new temp folder holding these files.</summary>
         public static FormSession With(params string[] files) =>
             new FormSession(Fill(Path.Combine(Path.GetTempPath(), "qr-" + Guid.NewGuid().ToString("N")), files));
 
-        public FormSession(string folder, params DialogResult[] answers)
+        FormSession(string folder)
         {
             Folder = folder;
             Environment.CurrentDirectory = folder;
             Type program = typeof(QRIndexForm).Assembly.GetType("QuickRenamer.Program");
             Form = new QRIndexForm(program.GetField("APP_NAME").GetValue(null) + " "
                 + RuntimeEnvironment.GetSystemVersion() + "-" + program.GetField("APP_VERSION").GetValue(null));
-            Captions = Answer(Form.Show, answers);
+            Captions = Answer(Form.Show);
         }
-
-        /// <summary>Captions of the message boxes that the start showed.</summary>
-        public readonly List<string> Captions;
 
         /// <summary>Creates the folder with these files, each holding its own name.</summary>
         public static string Fill(string folder, params string[] files)
@@ -76,7 +76,7 @@ namespace QuickRenamer.Tests
         /// Runs the action, answering each message box it opens with the next answer (No when
         /// none is left), and returns the boxes' captions.
         /// </summary>
-        static List<string> Answer(Action action, DialogResult[] answers)
+        static List<string> Answer(Action action, params DialogResult[] answers)
         {
             var captions = new List<string>();
             var queue = new Queue<DialogResult>(answers);
