@@ -864,18 +864,21 @@ namespace QuickRenamer
                                     left = option.IndexOf('[');
                                     right = option.IndexOf(']');
                                     // subh and subt expect two comma-separated integers in
-                                    // brackets, as in "subh[0,3]". The last constructor argument
-                                    // is true only for subh.
+                                    // brackets, as in "subh[0,3]". Like charAt, a token without
+                                    // them is skipped. The last constructor argument is true only
+                                    // for subh.
+                                    if (left < 0 || right < left)
+                                        continue;
                                     var paramStr = option.Substring(
                                             left + 1, right - left - 1
                                         ).Split(
                                             ','
                                         );
-                                    paramInt = new int[]
-                                    {
-                                        int.Parse(paramStr[0]),
-                                        int.Parse(paramStr[1])
-                                    };
+                                    paramInt = new int[2];
+                                    if (paramStr.Length < 2
+                                        || !int.TryParse(paramStr[0], out paramInt[0])
+                                        || !int.TryParse(paramStr[1], out paramInt[1]))
+                                        continue;
                                     var subst = new StringModifiers.Substring(
                                         paramInt[0], paramInt[1],
                                         method.Equals(tokenM_OriginalName_Subh));
@@ -884,9 +887,9 @@ namespace QuickRenamer
                                 case tokenM_OriginalName_CharAt:
                                     left = option.IndexOf('[');
                                     right = option.IndexOf(']');
-                                    // A charAt token whose index does not parse is skipped, and
-                                    // the rest of the modifiers still apply.
-                                    if (!int.TryParse(
+                                    // A charAt token without brackets, or whose index does not
+                                    // parse, is skipped, and the rest of the modifiers still apply.
+                                    if (left < 0 || right < left || !int.TryParse(
                                         option.Substring(left + 1, right - left - 1),
                                         out int index))
                                     {
@@ -1006,9 +1009,10 @@ namespace QuickRenamer
         {
             //  <Text Box>
 
-            if (tbPattern.Text == string.Empty)
+            if (tbPattern.Text == string.Empty && ActiveControl != tbPattern)
             {
-                // The placeholder returns only when the box is empty and was in user-input mode.
+                // The placeholder returns only when the box is empty, has lost the focus and was
+                // in user-input mode.
                 // The preview label is reset with it.
                 if (tbPattern.Tag.Equals(1))
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -105,7 +106,15 @@ namespace QuickRenamer.Tests
                 Assert.Equal("Preview name (with patterns): {#on}.md", s.Find<Label>("PatternPreviewLabel").Text);
                 Assert.Contains("* Contains invalid method: bogus", s.Tip("PatternPreviewLabel"));
                 Assert.Contains("more than one extension change tokens", s.Tip("PatternPreviewLabel"));
+                foreach (string partial in new[] { "{on.subh}", "{on.subt[2]}", "{on.ca}" })
+                {
+                    s.Type(partial);
+                    Assert.Equal("Preview name (with patterns): {#on}", s.Find<Label>("PatternPreviewLabel").Text);
+                }
                 s.Type("");
+                typeof(Control).GetMethod("OnMouseLeave", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(s.Find<RichTextBox>("TextBoxUserPattern"), new object[] { EventArgs.Empty });
+                Assert.Equal("", s.Find<RichTextBox>("TextBoxUserPattern").Text);
                 s.Find<Button>("BtnStart").Focus();
                 Assert.Equal("Filename pattern", s.Find<RichTextBox>("TextBoxUserPattern").Text);
                 Assert.Equal("Enter your filename pattern above to see preview", s.Find<Label>("PatternPreviewLabel").Text);
