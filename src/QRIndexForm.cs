@@ -229,7 +229,8 @@ namespace QuickRenamer
 
             //  <Information label>
 
-            lblInfo.Text = "";
+            if (filesToRename.Count == 0)
+                lblInfo.Text = "";
 
             //  </Information label>
 
@@ -332,7 +333,7 @@ namespace QuickRenamer
             for (int i = 0; i < curPattern.Length; i++)
             {
                 char cur = curPattern[i];
-                char prv = cur, nxt = cur;
+                char prv = i > 0 ? curPattern[i - 1] : cur, nxt = cur;
                 //  Ignore when the end of the string
                 if (i < curPattern.Length - 2)
                     nxt = curPattern[i + 1];
@@ -414,7 +415,7 @@ namespace QuickRenamer
                         int num = numRenamed;
                         // Worked example with 5 files, direction "d", the third file, "sz" set and
                         // 3 digits: 5 - 3 + 1 = 3, minus 1 gives 2, written as "002".
-                        if ("d".Equals(direction))
+                        if ("d".Equals(direction, StringComparison.OrdinalIgnoreCase))
                             num = numTotal - numRenamed + 1;
                         if (startsFromZero)
                             num--;
@@ -476,10 +477,10 @@ namespace QuickRenamer
                         String toRename = renDic[f.FullName];
                         String targetName =
                             Path.Combine(checkedInputFolder, toRename);
-                        // Move throws if the target name already exists. Files moved before that
+                        // MoveTo throws if the target name already exists. Files moved before that
                         // point keep their new names, and the catch below only reports the
-                        // failure.
-                        File.Move(f.FullName, targetName);
+                        // failure. Each moved FileInfo takes its new path, so Start can run again.
+                        f.MoveTo(targetName);
                     }
                 }
 
@@ -676,6 +677,10 @@ namespace QuickRenamer
                         $"Following files will be renamed:\n{fileNames}";
                     // Show the user the list of files to be renamed
                     setLabelText(lblInfo, simpTipMsg, detailTipMsg);
+                    // The counter width comes from the file count, so a typed pattern is parsed
+                    // again.
+                    if (Equals(tbPattern.Tag, 1))
+                        updatePatternBoxWhenChanged(tbPattern, EventArgs.Empty);
                 }
                 else
                 {
