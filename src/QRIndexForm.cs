@@ -90,10 +90,9 @@ namespace QuickRenamer
         private const String token_ChangeExt = @"(?<!\\){(cext){1}(\[[0-9a-z]+])}";
 
         /// <summary>
-        /// Matches a trailing dot followed by digits or letters. The regex is built with
-        /// IgnoreCase, so an uppercase extension is stripped as well.
+        /// Matches the extension that Path.GetExtension gives: the last dot and what follows it.
         /// </summary>
-        private const String pattern_Extension = @"\.[0-9a-z]+$";
+        private const String pattern_Extension = @"\.[^.]+$";
 
         /// <summary>
         /// Static and rewritten on every pattern edit. An empty value means the extension is kept.

@@ -107,12 +107,12 @@ namespace QuickRenamer
             }
 
             /// <summary>
-            /// Returns a single-character string. Index must lie inside the text, so empty input
-            /// always throws.
+            /// Returns a single-character string, or an empty one when the text is too short, as
+            /// Substring clamps.
             /// </summary>
             protected override string Modify(string text)
             {
-                return char.ToString(text[index]);
+                return index < text.Length ? char.ToString(text[index]) : "";
             }
         }
 

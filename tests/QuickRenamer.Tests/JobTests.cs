@@ -156,13 +156,15 @@ namespace QuickRenamer.Tests
         }
 
         [Fact]
-        public void UpperCaseExtensionIsKeptOnce()
+        public void TheOriginalExtensionIsKeptOnceInAnyCaseOrForm()
         {
-            using (var s = FormSession.With("beta.JPG"))
+            using (var s = FormSession.With("beta.JPG", "photo.jpg_original"))
             {
                 s.Type("{on.upper}_{a}");
                 s.Start();
-                Assert.Equal(new[] { "BETA_1.JPG" }, FormSession.Names(s.Folder));
+                string[] names = FormSession.Names(s.Folder);
+                Assert.Matches(@"^BETA_[12]\.JPG$", names[0]);
+                Assert.Matches(@"^PHOTO_[12]\.jpg_original$", names[1]);
             }
         }
 

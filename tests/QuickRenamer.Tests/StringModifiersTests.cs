@@ -27,6 +27,7 @@ namespace QuickRenamer.Tests
         public void CharAtCaseAndTrimApplyInTheOrderTheyWereAdded()
         {
             Assert.Equal("b", Apply("abc", new StringModifiers.CharAt(1)));
+            Assert.Equal("", Apply("ab", new StringModifiers.CharAt(4)));
             Assert.Equal("AB", Apply(" ab ", new StringModifiers.Trim(), new StringModifiers.ConvertCase()));
             Assert.Equal("ab", Apply("aB ", new StringModifiers.ConvertCase(false), new StringModifiers.Substring(0, 2)));
             Assert.Equal("a", Apply(" abc", new StringModifiers.Trim(), new StringModifiers.Substring(0, 1)));
