@@ -391,7 +391,7 @@ namespace QuickRenamer
                 String toRename = f.Name;
 
                 // Strip the extension
-                toRename = new Regex(pattern_Extension, RegexOptions.IgnoreCase | RegexOptions.Multiline)
+                toRename = new Regex(pattern_Extension, RegexOptions.Multiline)
                     .Replace(toRename, "");
 
                 StringBuilder newNameBrew = new StringBuilder();
