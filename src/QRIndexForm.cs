@@ -122,7 +122,7 @@ namespace QuickRenamer
 
         private RichTextBox tbPattern;
 
-        private Label lblPatternPrivew;
+        private Label lblPatternPreview;
 
         private Button btnOpenInputFolder;
 
@@ -173,7 +173,7 @@ namespace QuickRenamer
             // So when the app starts the focus will be on this button rather than the pattern box
 
             tbPattern = TextBoxUserPattern;
-            lblPatternPrivew = PatternPreviewLabel;
+            lblPatternPreview = PatternPreviewLabel;
             btnOpenInputFolder = BtnOpenInputFolderDialog;
             tbInputFolderDisplay = TextBoxInputFolderDisplay;
             btnOpenOutputFolder = BtnOpenOutputFolderDialog;
@@ -239,7 +239,7 @@ namespace QuickRenamer
                 PATTERN_BOX_DEFAULT_TEXT, 0);
 
             // Tag 0 on the pattern box means the gray placeholder text is showing, not user input.
-            setLabelText(lblPatternPrivew, PATTERN_PREVIEW_DEFAULT_TEXT);
+            setLabelText(lblPatternPreview, PATTERN_PREVIEW_DEFAULT_TEXT);
 
             // Pattern box events
             tbPattern.MouseEnter += updatePatternBoxWhenEnter;
@@ -299,17 +299,17 @@ namespace QuickRenamer
             if (cbCopyCheck.Checked && outputFolderNotEmpty)
                 msgBld.Append("* Files will be copied and pasted to a folder that contains other files.");
 
-            bool confrimToGo = true;
+            bool confirmToGo = true;
 
             // The confirmation dialog appears only when at least one warning was collected.
             // Otherwise renaming starts at once.
             if (msgBld.Length > 0)
             {
-                confrimToGo = MessageBox.Show(msgBld.ToString(), warningTitle, MessageBoxButtons.OKCancel,
+                confirmToGo = MessageBox.Show(msgBld.ToString(), warningTitle, MessageBoxButtons.OKCancel,
                     MessageBoxIcon.Warning) == DialogResult.OK;
             }
 
-            if (confrimToGo)
+            if (confirmToGo)
             {
                 startRenaming();
             }
@@ -727,7 +727,7 @@ namespace QuickRenamer
                 String previewStr = PATTERN_PREVIEW_HEADER
                                     + formattedPattern;
 
-                setLabelText(lblPatternPrivew,
+                setLabelText(lblPatternPreview,
                     previewStr, tipMsg);
             }
             else
@@ -740,10 +740,10 @@ namespace QuickRenamer
 
         // Format patternDisplay
         private String formatPattern(String rawPattern,
-            out bool distinguishabletTokensUsed, ref string tipMsg)
+            out bool distinguishableTokensUsed, ref string tipMsg)
         {
             String finalPat = rawPattern;
-            distinguishabletTokensUsed = false;
+            distinguishableTokensUsed = false;
             RegexOptions regOpt =
                 RegexOptions.IgnoreCase | RegexOptions.Multiline;
             // The options are rebuilt from scratch each time so that stale entries from an earlier
@@ -757,7 +757,7 @@ namespace QuickRenamer
             MatchCollection mats = reg.Matches(finalPat);
             if (mats.Count > 0)
             {
-                distinguishabletTokensUsed = true;
+                distinguishableTokensUsed = true;
                 for (int i = 0; i < mats.Count; i++)
                 {
                     bool startsFromZero = false;
@@ -1022,7 +1022,7 @@ namespace QuickRenamer
                 {
                     setRichTextBoxText(tbPattern, Color.Gray,
                         PATTERN_BOX_DEFAULT_TEXT, 0, "");
-                    setLabelText(lblPatternPrivew,
+                    setLabelText(lblPatternPreview,
                         PATTERN_PREVIEW_DEFAULT_TEXT);
                 }
             }
