@@ -152,14 +152,14 @@ namespace QuickRenamer
         {
             InitializeComponent();
             Text = appInfo;
-            // The button stays on the form so that it can take the initial focus in Form1_Load,
-            // but it is never visible.
+            // The button stays on the form so that it can take the initial focus in
+            // QRIndexForm_Load, but it is never visible.
             btnTest.Hide();
         }
 
         // Init & load -> update* -> validate* -> set*
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void QRIndexForm_Load(object sender, EventArgs e)
         {
             // The delays are in milliseconds. Tooltips stay up for 10 seconds so the long file
             // list in the info label can be read.
@@ -645,13 +645,13 @@ namespace QuickRenamer
                 // folder keeps the old list.
                 List<FileInfo> accepted = new List<FileInfo>();
                 //  Store all the files to be renamed
-                String[] dirs =
+                String[] filePaths =
                     Directory.GetFiles(folderToCheck);
                 StringBuilder fileNames = new StringBuilder();
 
-                foreach (String dir in dirs)
+                foreach (String filePath in filePaths)
                 {
-                    FileInfo fileInfo = new FileInfo(dir);
+                    FileInfo fileInfo = new FileInfo(filePath);
                     // Files for which ExecutableFile returns true are skipped and never renamed. A
                     // folder holding only such files is reported as having no available files.
                     if (fileInfo.ExecutableFile())
@@ -1257,7 +1257,7 @@ namespace QuickRenamer
             Name = "QRIndexForm";
             StartPosition = FormStartPosition.CenterScreen;
             Text = "Quick Renamer";
-            Load += Form1_Load;
+            Load += QRIndexForm_Load;
             ResumeLayout(false);
             PerformLayout();
         }
