@@ -524,8 +524,7 @@ namespace QuickRenamer
             fbOutput.SelectedPath = checkedOutputFolder;
             if (fbOutput.ShowDialog() == DialogResult.OK)
             {
-                String selected = fbOutput.SelectedPath;
-                validateOutputFolder(selected);
+                validateOutputFolder(fbOutput.SelectedPath);
             }
         }
 
@@ -612,8 +611,7 @@ namespace QuickRenamer
             // Start with original folder
             if (fbInput.ShowDialog() == DialogResult.OK)
             {
-                String selected = fbInput.SelectedPath;
-                validateInputFolder(selected);
+                validateInputFolder(fbInput.SelectedPath);
             }
         }
 
